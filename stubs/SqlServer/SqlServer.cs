@@ -181,7 +181,7 @@ public class SqlServer
             }
             catch (SqliteException e)
             {
-                w.Write((byte)0xAA); w.Write((ushort)(15 + e.Message.Length * 2)); // ERROR
+                w.Write((byte)0xAA); w.Write((ushort)(14 + e.Message.Length * 2)); // ERROR
                 w.Write(50000); w.Write((byte)1); w.Write((byte)16);
                 w.Write((ushort)e.Message.Length); w.Write(e.Message.ToCharArray());
                 w.Write((byte)0); w.Write((byte)0); w.Write(1);
