@@ -381,11 +381,11 @@ using PMIS_General;
             // Links are kept only when their Target equals the VT_PosID of the newest panorama at
             // that spot, and the fifth column returned is that panorama's VT_ID, not the stored
             // Target. A link whose target spot has no panorama is dropped by the inner join. The
-            // spot ranking here covers Station_ID 1 only, whatever the source panorama's station.
+            // spot ranking here covers the station of the source panorama.
             string DataCommandStr = @"SELECT K.WVT_ID, K.VT_ID, K.Coords, K.[Description], R.VT_ID FROM 
 (SELECT * FROM dbo.VT_Links F WHERE F.VT_ID = @VT_ID) K 
 JOIN ( SELECT W.* FROM(SELECT ROW_NUMBER() OVER (PARTITION BY T.VT_PosID ORDER BY T.VT_Date DESC) RN, T.*
-                FROM [dbo].[VirtualTours] T WHERE T.Station_ID = 1 ) W WHERE W.RN = 1 ) R
+                FROM [dbo].[VirtualTours] T WHERE T.Station_ID = (SELECT S.Station_ID FROM [dbo].[VirtualTours] S WHERE S.VT_ID = @VT_ID) ) W WHERE W.RN = 1 ) R
 ON R.VT_PosID = K.[Target]";
 
 

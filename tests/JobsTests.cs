@@ -85,5 +85,6 @@ public class JobsTests
     public void ResolvesEachLinkToTheNewestPanoramaAtItsSpot()
     {
         Assert.Equal(new[] { "1|3|10!20!110!60|To the gate|2" }, VT_LinkClass.LoadLinksLatest("3").Select(Fields));
+        Assert.Equal(new[] { "4|4|0!0!40!40|To the yard today|5" }, VT_LinkClass.LoadLinksLatest("4").Select(Fields));
     }
 }
