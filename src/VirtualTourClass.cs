@@ -207,16 +207,17 @@ using PMIS_General;
             ConnectionS.Open();
 
             // Ordering by IsDefault descending puts a flagged row first, and with no flagged row
-            // some other panorama of the station is returned instead. Rows[0] throws when the
-            // station has no panoramas, and the connection is then left open.
+            // some other panorama of the station is returned instead. A station with no panoramas
+            // gives an empty string.
             string DataCommandStr = "SELECT T.VT_ID FROM [dbo].[VirtualTours] T WHERE T.Station_ID = '" + ((int)ES).ToString() + "' ORDER BY T.IsDefault DESC";
 
 
             SqlDataAdapter DataAdapter = new SqlDataAdapter(DataCommandStr, ConnectionS);
             DataTable VersionDataTable = new DataTable();
             DataAdapter.Fill(VersionDataTable);//Fill table with search results according to the query
-            myPID = VersionDataTable.Rows[0][0].ToString();
             ConnectionS.Close();
+            if (VersionDataTable.Rows.Count > 0)
+                myPID = VersionDataTable.Rows[0][0].ToString();
 
             return myPID;
         }
