@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using PMIS_General;
 
 
@@ -67,18 +68,18 @@ using PMIS_General;
                 this.VT_Date = VT_DT.Rows[0][5].ToString();
                 // The position is stored as two decimals joined by '!', for example "12.5!40"
                 // gives {12.5, 40}. Fewer than two parts throws IndexOutOfRange, and
-                // Convert.ToDecimal parses with the current culture.
+                // the decimals are read with a dot, whatever the current culture.
                 string[] Temp = VT_DT.Rows[0][6].ToString().Split('!');
                 this.VT_Position = new decimal[2];
-                this.VT_Position[0] = Convert.ToDecimal(Temp[0]);
-                this.VT_Position[1] = Convert.ToDecimal(Temp[1]);
+                this.VT_Position[0] = Convert.ToDecimal(Temp[0], CultureInfo.InvariantCulture);
+                this.VT_Position[1] = Convert.ToDecimal(Temp[1], CultureInfo.InvariantCulture);
                 this.VT_Status = (ENUM_VT_Status)Convert.ToInt32(VT_DT.Rows[0][7].ToString());
                 // Width and height use the same "w!h" form as the position, for example "1920!960"
                 // gives {1920, 960}.
                 string[] Temp1 = VT_DT.Rows[0][8].ToString().Split('!');
                 this.File_WH = new decimal[2];
-                this.File_WH[0] = Convert.ToDecimal(Temp1[0]);
-                this.File_WH[1] = Convert.ToDecimal(Temp1[1]);
+                this.File_WH[0] = Convert.ToDecimal(Temp1[0], CultureInfo.InvariantCulture);
+                this.File_WH[1] = Convert.ToDecimal(Temp1[1], CultureInfo.InvariantCulture);
                 this.IsDefault = Convert.ToInt32(VT_DT.Rows[0][9].ToString());
                 this.VT_PosID = VT_DT.Rows[0][10].ToString();
             }
@@ -125,13 +126,13 @@ using PMIS_General;
                     VT.VT_Date = DR[5].ToString();
                     VT.VT_Position = new decimal[2];
                     string[] Temp = DR[6].ToString().Split('!');
-                    VT.VT_Position[0] = Convert.ToDecimal(Temp[0]);
-                    VT.VT_Position[1] = Convert.ToDecimal(Temp[1]);
+                    VT.VT_Position[0] = Convert.ToDecimal(Temp[0], CultureInfo.InvariantCulture);
+                    VT.VT_Position[1] = Convert.ToDecimal(Temp[1], CultureInfo.InvariantCulture);
                     VT.VT_Status = (ENUM_VT_Status)Convert.ToInt32(DR[7].ToString());
                     string[] Temp1 = DR[8].ToString().Split('!');
                     VT.File_WH = new decimal[2];
-                    VT.File_WH[0] = Convert.ToDecimal(Temp1[0]);
-                    VT.File_WH[1] = Convert.ToDecimal(Temp1[1]);
+                    VT.File_WH[0] = Convert.ToDecimal(Temp1[0], CultureInfo.InvariantCulture);
+                    VT.File_WH[1] = Convert.ToDecimal(Temp1[1], CultureInfo.InvariantCulture);
                     VT.IsDefault = Convert.ToInt32(DR[9].ToString());
                     VT.VT_PosID = DR[10].ToString();
                     myVTs.Add(VT);
@@ -179,13 +180,13 @@ using PMIS_General;
                     VT.VT_Date = DR[6].ToString();
                     VT.VT_Position = new decimal[2];
                     string[] Temp = DR[7].ToString().Split('!');
-                    VT.VT_Position[0] = Convert.ToDecimal(Temp[0]);
-                    VT.VT_Position[1] = Convert.ToDecimal(Temp[1]);
+                    VT.VT_Position[0] = Convert.ToDecimal(Temp[0], CultureInfo.InvariantCulture);
+                    VT.VT_Position[1] = Convert.ToDecimal(Temp[1], CultureInfo.InvariantCulture);
                     VT.VT_Status = (ENUM_VT_Status)Convert.ToInt32(DR[8].ToString());
                     string[] Temp2 = DR[9].ToString().Split('!');
                     VT.File_WH = new decimal[2];
-                    VT.File_WH[0] = Convert.ToDecimal(Temp2[0]);
-                    VT.File_WH[1] = Convert.ToDecimal(Temp2[1]);
+                    VT.File_WH[0] = Convert.ToDecimal(Temp2[0], CultureInfo.InvariantCulture);
+                    VT.File_WH[1] = Convert.ToDecimal(Temp2[1], CultureInfo.InvariantCulture);
                     VT.IsDefault = Convert.ToInt32(DR[10].ToString());
                     VT.VT_PosID = DR[11].ToString();
                     myVTs.Add(VT);
@@ -256,13 +257,13 @@ using PMIS_General;
                     VT.VT_Date = DR[6].ToString();
                     VT.VT_Position = new decimal[2];
                     string[] Temp = DR[7].ToString().Split('!');
-                    VT.VT_Position[0] = Convert.ToDecimal(Temp[0]);
-                    VT.VT_Position[1] = Convert.ToDecimal(Temp[1]);
+                    VT.VT_Position[0] = Convert.ToDecimal(Temp[0], CultureInfo.InvariantCulture);
+                    VT.VT_Position[1] = Convert.ToDecimal(Temp[1], CultureInfo.InvariantCulture);
                     VT.VT_Status = (ENUM_VT_Status)Convert.ToInt32(DR[8].ToString());
                     string[] Temp1 = DR[9].ToString().Split('!');
                     VT.File_WH = new decimal[2];
-                    VT.File_WH[0] = Convert.ToDecimal(Temp1[0]);
-                    VT.File_WH[1] = Convert.ToDecimal(Temp1[1]);
+                    VT.File_WH[0] = Convert.ToDecimal(Temp1[0], CultureInfo.InvariantCulture);
+                    VT.File_WH[1] = Convert.ToDecimal(Temp1[1], CultureInfo.InvariantCulture);
                     VT.IsDefault = Convert.ToInt32(DR[10].ToString());
                     VT.VT_PosID = DR[11].ToString();
                     myVTs.Add(VT);
@@ -310,10 +311,10 @@ using PMIS_General;
                 // 20, 110, 60}. Fewer than four parts throws.
                 string[] Temp = VT_DT.Rows[0][2].ToString().Split('!');
                 Coords = new decimal[4];
-                Coords[0] = Convert.ToDecimal(Temp[0]);
-                Coords[1] = Convert.ToDecimal(Temp[1]);
-                Coords[2] = Convert.ToDecimal(Temp[2]);
-                Coords[3] = Convert.ToDecimal(Temp[3]);
+                Coords[0] = Convert.ToDecimal(Temp[0], CultureInfo.InvariantCulture);
+                Coords[1] = Convert.ToDecimal(Temp[1], CultureInfo.InvariantCulture);
+                Coords[2] = Convert.ToDecimal(Temp[2], CultureInfo.InvariantCulture);
+                Coords[3] = Convert.ToDecimal(Temp[3], CultureInfo.InvariantCulture);
                 Description = VT_DT.Rows[0][3].ToString();
                 // Target_ID here holds the raw stored target, which is a VT_PosID, while
                 // LoadLinksLatest puts a concrete VT_ID into this field.
@@ -355,10 +356,10 @@ using PMIS_General;
                     VT.WVT_ID = DR[0].ToString();
                     VT.Coords = new decimal[4];
                     string[] Temp = DR[2].ToString().Split('!');
-                    VT.Coords[0] = Convert.ToDecimal(Temp[0]);
-                    VT.Coords[1] = Convert.ToDecimal(Temp[1]);
-                    VT.Coords[2] = Convert.ToDecimal(Temp[2]);
-                    VT.Coords[3] = Convert.ToDecimal(Temp[3]);
+                    VT.Coords[0] = Convert.ToDecimal(Temp[0], CultureInfo.InvariantCulture);
+                    VT.Coords[1] = Convert.ToDecimal(Temp[1], CultureInfo.InvariantCulture);
+                    VT.Coords[2] = Convert.ToDecimal(Temp[2], CultureInfo.InvariantCulture);
+                    VT.Coords[3] = Convert.ToDecimal(Temp[3], CultureInfo.InvariantCulture);
                     VT.Description = DR[3].ToString();
                     VT.Target_ID = DR[4].ToString();
                     myLinks.Add(VT);
@@ -405,10 +406,10 @@ ON R.VT_PosID = K.[Target]";
                     VT.WVT_ID = DR[0].ToString();
                     VT.Coords = new decimal[4];
                     string[] Temp = DR[2].ToString().Split('!');
-                    VT.Coords[0] = Convert.ToDecimal(Temp[0]);
-                    VT.Coords[1] = Convert.ToDecimal(Temp[1]);
-                    VT.Coords[2] = Convert.ToDecimal(Temp[2]);
-                    VT.Coords[3] = Convert.ToDecimal(Temp[3]);
+                    VT.Coords[0] = Convert.ToDecimal(Temp[0], CultureInfo.InvariantCulture);
+                    VT.Coords[1] = Convert.ToDecimal(Temp[1], CultureInfo.InvariantCulture);
+                    VT.Coords[2] = Convert.ToDecimal(Temp[2], CultureInfo.InvariantCulture);
+                    VT.Coords[3] = Convert.ToDecimal(Temp[3], CultureInfo.InvariantCulture);
                     VT.Description = DR[3].ToString();
                     // The target is resolved to the VT_ID of the newest panorama at the spot.
                     VT.Target_ID = DR[4].ToString(); //PID
